@@ -28,9 +28,9 @@ namespace iTunesLibrary {
             if (sharedRootFolder == "") {
                 sharedRootFolder = SharedRootFolder("iTLT");
             }
-            // The trailing backslash keeps coverFolder a folder path, so later combines append
-            // file names inside it.
-            coverFolder = Path.Combine(sharedRootFolder, @"CoverCache\");
+            // The trailing separator keeps coverFolder a folder path, so later combines append
+            // file names inside it; Image.Save gets this path as it is, so no backslash on Mono.
+            coverFolder = Path.Combine(sharedRootFolder, "CoverCache" + Path.DirectorySeparatorChar);
             if (ReferenceDatabase == null) {
                 LoadReferenceDB();
             }

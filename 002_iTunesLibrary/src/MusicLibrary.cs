@@ -98,6 +98,7 @@ namespace iTunesLibrary
 
             LogDebug.WriteLine("pl1");
             XPathDocument xpDoc = new XPathDocument(xr);
+            xr.Close();
             LogDebug.WriteLine("pl2");
             XPathNavigator nav = xpDoc.CreateNavigator();
             LogDebug.WriteLine("pl3");
@@ -698,7 +699,7 @@ namespace iTunesLibrary
                 {
                     var code = (int)c;
                     // Spaces and punctuation fall outside these ranges, so "AC/DC" gives "ACDC".
-                    if ((code >= 64 && code <= 90) || (code >= 48 && code < 57))
+                    if ((code >= 64 && code <= 90) || (code >= 48 && code <= 57))
                     {
                         s += c;
                     }

@@ -1,3 +1,5 @@
+using CustomControlLibrary;
+
 namespace iTunesLibrary
 {
 public class TaskAbort : Task
