@@ -50,8 +50,6 @@ namespace iTunesUtilities
                     // enable debug logging
                     string appDataDir = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
                     string logFile = Path.Combine(appDataDir, "LibraryAssistant.log");
-                    // This opens the log folder in Explorer so the user can find the trace file.
-                    Process.Start(appDataDir);
                     try
                     {
                         LogDebug.TraceFileOn(logFile, false);
@@ -65,6 +63,8 @@ namespace iTunesUtilities
                     }
                     LogDebug.WriteLine("Version " +  Program.Version);
                     LogDebug.WriteLine("Started " + Now.ToLongDateString() + ' '  + DateTime.Now.ToLongTimeString());
+                    // This opens the log folder in Explorer so the user can find the trace file.
+                    Process.Start(appDataDir);
                 }
                 catch
                 {

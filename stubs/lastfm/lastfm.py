@@ -108,6 +108,11 @@ class Handler(BaseHTTPRequestHandler):
             return self.send(400, "text/xml; charset=utf-8", fail.encode("utf-8"))
         self.send(200, "text/xml; charset=utf-8", as_xml(kind, info).encode("utf-8"))
 
+    def do_CONNECT(self):
+        self.send(404, "text/plain", b"not found")
+
+    do_POST = do_CONNECT
+
     def send(self, status, ctype, body):
         self.send_response(status)
         self.send_header("Content-Type", ctype)
