@@ -32,11 +32,13 @@ namespace iTunesUtilities.Tests
         }
 
         [Fact]
-        public void CachedTextIsUsedWithinItsAgeWithoutARequest()
+        public void CachedTextIsReadBackFromReferenceXmlWithinItsAgeWithoutARequest()
         {
             string summary, info, image, page;
             AlbumDataManager.GetLastFMArtistData("Mirela Vance", out summary, out info, out image, out page, 0);
             AlbumDataManager.GetArtistData("MIRELAVANCE").ArtistSummary = "from the cache";
+            AlbumDataManager.SaveReferenceDB();
+            AlbumDataManager.LoadReferenceDB();
 
             Assert.False(AlbumDataManager.GetLastFMArtistData("Mirela Vance", out summary, out info, out image, out page, 30));
             Assert.Equal("from the cache", summary);
