@@ -203,7 +203,7 @@ namespace iTunesUtilities.Tests
         public void FileNamesLoseCharactersThatWindowsRejects()
         {
             Assert.Equal("AC_DC_ Live_ _1_", AlbumDataManager.tofilename("AC/DC: Live? #1'"));
-            Assert.Equal("a_b_c_d_e_f", AlbumDataManager.tofilename("a\\b*c\"d<e>f").Replace('|', '_'));
+            Assert.Equal("a_b_c_d_e_f", AlbumDataManager.tofilename("a\\b*c\"d<e>f"));
         }
     }
 }

@@ -8,8 +8,6 @@ namespace iTunesUtilities.Properties {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
-        private static global::System.Globalization.CultureInfo resourceCulture;
-        
         internal Resources() {
         }
         
@@ -28,7 +26,7 @@ namespace iTunesUtilities.Properties {
         /// </summary>
         internal static string buynow {
             get {
-                return ResourceManager.GetString("buynow", resourceCulture);
+                return ResourceManager.GetString("buynow");
             }
         }
     }
