@@ -117,7 +117,7 @@ namespace CatGen
 					LogDebug.WriteLine(". copy latest catalog theme folders to application area ");
 
 					// get source
-					string themeSource = AppDomain.CurrentDomain.BaseDirectory + "catalog_themes";
+					string themeSource = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "catalog_themes");
 					LogDebug.WriteLine(". source " + themeSource);
 					LogDebug.WriteLine(". destination " + catalogThemesFolder);
 

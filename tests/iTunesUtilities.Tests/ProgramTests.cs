@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using MySecurity;
@@ -14,45 +15,85 @@ namespace iTunesUtilities.Tests
         private static readonly string store = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "CustomControlLibrary", "Xgf67LaSsi37.dat");
 
         /// <summary>
-        /// Program.Main's first-start steps, in a fresh application domain so that the licence
-        /// store is read anew, as at a program start.
+        /// Runs Program.Main in this application domain and answers its windows as a user would:
+        /// a reminder is closed, and the main window is closed once it shows. Each window's text
+        /// is kept in the domain's "seen" data.
         /// </summary>
-        private static void FirstStart()
+        private static void Start()
         {
-            if (Encryption.GetMachineID() == "")
+            string seen = "";
+            iTunesLibrary.SDKInterface.ITUNESAPPCLASS.LibraryXMLPath = (string)AppDomain.CurrentDomain.GetData("library");
+            using (System.Windows.Forms.Timer user = new System.Windows.Forms.Timer())
             {
-                Encryption.RegisterMachineID();
-                Encryption.RegisterExpiry(0, DateTime.Now.AddDays(1).ToString("ddMMyy"));
+                user.Interval = 200;
+                user.Tick += delegate
+                {
+                    foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
+                    {
+                        if (f is NagScreen)
+                        {
+                            seen += Find<Label>(f, "labelMessage").Text + "\n";
+                            Find<Button>(f, "buttonClose").PerformClick();
+                        }
+                        else if (f is Form1)
+                        {
+                            seen += "Form1 " + Find<Label>(f, "labelLibrary").Text + "\n";
+                            f.Close();
+                        }
+                    }
+                };
+                user.Start();
+                typeof(Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new string[0] });
             }
-            AppDomain.CurrentDomain.SetData("machineID", Encryption.GetMachineID());
-            AppDomain.CurrentDomain.SetData("expiry", Encryption.GetExpiry());
-            AppDomain.CurrentDomain.SetData("trial", Encryption.GetTrialMode());
-            Encryption.RegisterExpiry(0, DateTime.Now.AddYears(5).ToString("ddMMyy"));
-            AppDomain.CurrentDomain.SetData("expiryAfterSecondTrial", Encryption.GetExpiry());
+            AppDomain.CurrentDomain.SetData("seen", seen);
+        }
+
+        private static void StartWithTrialExpiredYesterday()
+        {
+            Encryption.RegisterMachineID();
+            Encryption.RegisterExpiry(0, DateTime.Now.AddDays(-1).ToString("ddMMyy"));
+            Start();
+        }
+
+        /// <summary>
+        /// A program start on an empty licence store, in a fresh application domain so that the
+        /// store is read anew.
+        /// </summary>
+        private static string StartOnEmptyStore(CrossAppDomainDelegate start, string library)
+        {
+            File.Delete(store);
+            AppDomain domain = AppDomain.CreateDomain("start", null, AppDomain.CurrentDomain.SetupInformation);
+            domain.SetData("library", library);
+            domain.DoCallBack(start);
+            string seen = (string)domain.GetData("seen");
+            AppDomain.Unload(domain);
+            return seen;
         }
 
         [Fact]
-        public void EmptyStoreRegistersAMachineAndAOneDayTrial()
+        public void FirstStartShowsTheTrialReminderThenTheWindowAndAnExpiredTrialStops()
         {
+            string folder = TestLibrary.NewFolder();
+            string library = TestLibrary.Write(folder, TestLibrary.NewPid(), new[] {
+                TestLibrary.Track(TestLibrary.NewPid(), "Start", "Start Artist", "Start Album", TestLibrary.Url(folder + "/start.mp3")) }, "");
             string saved = store + ".saved";
             if (File.Exists(store))
                 File.Copy(store, saved, true);
             try
             {
-                File.Delete(store);
-                AppDomain start = AppDomain.CreateDomain("first start", null, AppDomain.CurrentDomain.SetupInformation);
-                start.DoCallBack(FirstStart);
+                string seen = StartOnEmptyStore(Start, library);
+                Assert.StartsWith("Reminder - your trial will expire on " + DateTime.Today.AddDays(1).ToShortDateString() + ".", seen);
+                Assert.EndsWith("\nForm1 " + library + " (1 tracks)\n", seen);
 
-                Assert.Matches("^[0-9]{8}$", (string)start.GetData("machineID"));
-                Assert.Equal(DateTime.Today.AddDays(1), (DateTime)start.GetData("expiry"));
-                Assert.True((bool)start.GetData("trial"));
-                Assert.Equal(DateTime.Today.AddDays(1), (DateTime)start.GetData("expiryAfterSecondTrial"));
-                AppDomain.Unload(start);
+                seen = StartOnEmptyStore(StartWithTrialExpiredYesterday, library);
+                Assert.Equal("Sorry - your licence expired " + DateTime.Today.AddDays(-1).ToShortDateString() + "\n", seen);
             }
             finally
             {
                 if (File.Exists(saved))
                     File.Copy(saved, store, true);
+                else
+                    File.Delete(store);
                 File.Delete(saved);
             }
         }
