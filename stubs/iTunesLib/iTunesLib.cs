@@ -115,7 +115,7 @@ namespace iTunesLib
         }
 
         /// <summary>
-        /// The key element holding this track's dict in the Tracks dict.
+        /// This track's dict in the Tracks dict, or null when no track has its persistent ID.
         /// </summary>
         internal XmlElement Find(XmlDocument doc)
         {
