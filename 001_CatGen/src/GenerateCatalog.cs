@@ -7,6 +7,7 @@ using Microsoft.Win32;
 using System.Collections;
 using CatGen.Properties;
 using System.Reflection;
+using System.Linq;
 
 using CustomControlLibrary;
 
@@ -79,13 +80,13 @@ namespace CatGen
                     }
                 }				
 					
-				// ... and sub-folders
-				foreach(string stringToDelete in Directory.GetDirectories(catRoot, "*", SearchOption.AllDirectories))
+				// ... and sub-folders, deepest first: each parent is listed before its children
+				foreach(string stringToDelete in Directory.GetDirectories(catRoot, "*", SearchOption.AllDirectories).Reverse())
 					Directory.Delete(stringToDelete);
 				
 
-				// create if required and image folder
-				if (CopyLocalImages)
+				// create if required and image folder, which copied web images need as well
+				if (CopyLocalImages || CopyWebImages)
 					Directory.CreateDirectory(imgRoot);
 				
 				// create include folder ready in case we need to optimise and write temp include files
@@ -216,8 +217,8 @@ namespace CatGen
 						// save it
 						if (File.Exists(path) == false)
 						{
-							System.Drawing.Image fromUrl = Imaging.GetImageFromURL(link);
-							fromUrl.Save(path, System.Drawing.Imaging.ImageFormat.Png);
+							using (System.Drawing.Image fromUrl = Imaging.GetImageFromURL(link))
+								fromUrl.Save(path, System.Drawing.Imaging.ImageFormat.Png);
 
 							LogDebug.WriteLine("imgUrl:: copied web image {0} to {1}/{2}", link, _imgRoot, fileName);
 						}
@@ -447,7 +448,7 @@ namespace CatGen
 						{
 							// A header line starts capturing one artist's block. The block's name
 							// is read from prevLine, the last line kept in the main page, taken
-							// from just after its first id=" up to its last quote.
+							// from just after its first id=" up to the quote that closes it.
 							if (line.Contains("<div class=\"artistHeader\">"))
 							{
 								newTemp = new StringBuilder();
@@ -456,7 +457,7 @@ namespace CatGen
 								// now we have ;  prevLine = <div id="a40fb36590b71ec76b1a91c98855ce7ae5b1c96bHeader" style="display:none" onclick="activateArtist(event);">
 
 								int startArtist = prevLine.IndexOf("id=\"") + 4;
-								int EndArtist = prevLine.LastIndexOf("\"");
+								int EndArtist = prevLine.IndexOf("\"", startArtist);
 								artistAlbumName = prevLine.Substring(startArtist, EndArtist - startArtist);
 							}
 							else if (artistAlbumName != "" && line.Contains("<div class=\"artistFooter\">"))
@@ -560,6 +561,7 @@ namespace CatGen
 			// My Music is used instead.
 			RegistryKey regKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders");
 			object path = Registry.GetValue(regKey.Name, "CommonMusic", "");
+			regKey.Close();
 					
 			if (path.ToString() == "")
 				_sharedCatalogParent = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyMusic), rootName);

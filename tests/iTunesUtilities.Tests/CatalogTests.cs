@@ -53,11 +53,13 @@ namespace iTunesUtilities.Tests
         public void OptimisedCatalogMovesEachArtistIntoAnIncludeFile()
         {
             LoadTwoArtists();
+            Directory.CreateDirectory(CatalogFile(Path.Combine("images", "small")));
 
             Catalog(true, true).Go();
 
             string html = File.ReadAllText(CatalogFile("catalog.html"));
-            Assert.Contains("<div class=\"artist\" id=\"P_PAPERLANTERNS\">", html);
+            Assert.False(Directory.Exists(CatalogFile("images")));
+            Assert.Contains("<div id=\"P_PAPERLANTERNS\" class=\"artist\">", html);
             Assert.DoesNotContain("Harbour Lights", html);
             Assert.Contains("catalog.js", html);
             string include = File.ReadAllText(CatalogFile(Path.Combine("include", "P_PAPERLANTERNS.txt")));

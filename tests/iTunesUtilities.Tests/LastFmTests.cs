@@ -77,7 +77,7 @@ namespace iTunesUtilities.Tests
         public void ImageUrlsAreCopiedKeptOrPassedOn()
         {
             string web = "http://ws.audioscrobbler.com/serve/64/" + Guid.NewGuid().ToString("N").Substring(0, 12) + ".png";
-            GenerateCatalog copying = new GenerateCatalog("iTLT", true, true, false);
+            GenerateCatalog copying = new GenerateCatalog("iTLT", false, true, false);
             string copied = copying.imgUrl(web);
             Assert.Equal(Path.Combine("covers", "artist_" + web.Substring(web.LastIndexOf('/') + 1)), copied);
             Assert.True(File.Exists(Path.Combine(copying.CatalagFolder, copied)));

@@ -1,6 +1,6 @@
 <?xml version="1.0" encoding="us-ascii"?>
 <!-- Turns the catalog.xml written by TaskCatalog into catalog.html. Each artist's block opens on a
-     line of its own (id last), its header starts the next line and its footer stands alone on one
+     line of its own (id first), its header starts the next line and its footer stands alone on one
      line: ProcessXml cuts header to footer out into include/<id>.txt when optimising for the web. -->
 <xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform">
 
@@ -44,7 +44,7 @@
   </xsl:template>
 
   <xsl:template match="Artist">
-    <div class="artist" id="{@id}"><xsl:value-of select="$nl"/>
+    <div id="{@id}" class="artist"><xsl:value-of select="$nl"/>
     <div class="artistHeader"><span class="artistName"><xsl:value-of select="Name"/></span>
       <xsl:if test="AjaxSearch"><span class="ajaxSearch artistSearch"></span></xsl:if>
       <div class="artistInfo">
