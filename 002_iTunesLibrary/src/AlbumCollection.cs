@@ -28,14 +28,14 @@ namespace iTunesLibrary {
                 string key1 = band1.ArtistKey;
                 string key2 = band2.ArtistKey;
                 if (String.IsNullOrEmpty(key1)) {
-                    return 1;
+                    return String.IsNullOrEmpty(key2) ? 0 : 1;
                 }
                 if (String.IsNullOrEmpty(key2)) {
                     return -1;
                 }
                 if (key1 == key2) {
                     if (band1.AlbumTitle == "") {
-                        return 1;
+                        return band2.AlbumTitle == "" ? 0 : 1;
                     }
                     if (band2.AlbumTitle == "") {
                         return -1;
@@ -76,7 +76,9 @@ namespace iTunesLibrary {
                 return (Album)List[index];
             }
             set {
+                byID.Remove(((Album)List[index]).AlbumKey);
                 List[index] = value;
+                byID[value.AlbumKey] = value;
             }
         }
 

@@ -295,6 +295,7 @@ namespace iTunesLibrary {
                                 LogDebug.WriteLine("Cache found image");
                                 imagePath = CacheImage(a, im, songFolderFile);
                             }
+                            im.Dispose();
                         }
 
                         // post to ReferenceDatabase
@@ -505,8 +506,8 @@ namespace iTunesLibrary {
                 }
 
                 xnl = xd.GetElementsByTagName("image");
-                // The third image element is used, but only when there are more than three.
-                if (xnl.Count > 3) {
+                // The third image element is used when there is one.
+                if (xnl.Count > 2) {
                     imageUrl = xnl[2].InnerText;
                 }
 

@@ -92,13 +92,15 @@ namespace iTunesLibrary
         public static void ParseXMLLibrary()
         {
             LogDebug.WriteLine("ParseLibrary");
-            XmlTextReader xr = new XmlTextReader(xmlFile.FullName);
-            // With no resolver, external entities and the DTD named in the file are not fetched.
-            xr.XmlResolver = null;          // disable xml resolution
+            XPathDocument xpDoc;
+            using (XmlTextReader xr = new XmlTextReader(xmlFile.FullName))
+            {
+                // With no resolver, external entities and the DTD named in the file are not fetched.
+                xr.XmlResolver = null;          // disable xml resolution
 
-            LogDebug.WriteLine("pl1");
-            XPathDocument xpDoc = new XPathDocument(xr);
-            xr.Close();
+                LogDebug.WriteLine("pl1");
+                xpDoc = new XPathDocument(xr);
+            }
             LogDebug.WriteLine("pl2");
             XPathNavigator nav = xpDoc.CreateNavigator();
             LogDebug.WriteLine("pl3");

@@ -169,8 +169,9 @@ namespace iTunesLibrary
             count = 0; pct = 0; last_artist = "x";
             {
                 string destPath = gen.XmlPath;
+                using (XmlTextWriter w = new XmlTextWriter(destPath, Encoding.Default))
                 {
-                    XmlTextWriter w = new XmlTextWriter(destPath, Encoding.Default); w.Formatting = Formatting.Indented;
+                    w.Formatting = Formatting.Indented;
                     w.WriteStartDocument(); w.WriteStartElement("Catalog"); w.WriteAttributeString("title", title); w.WriteAttributeString("indexed", jsIndex ? "Y" : "N");
 
                     n = 0;
@@ -184,7 +185,8 @@ namespace iTunesLibrary
                                 LogDebug.WriteLine(". Write Artist {0}", a.Artist);
                                 string artistFolder = a.ArtistKey;
                                 if (last_artist != "x") w.WriteEndElement();
-                                w.WriteStartElement("Artist"); nestLevel++;
+                                // not counted in nestLevel: a failed album leaves its artist open for the next ones
+                                w.WriteStartElement("Artist");
                                 string grp = MusicLibrary.RemoveAccents(a.ArtistKey);
                                 if (grp.ToUpper()[0] < 'A' || grp.ToUpper()[0] > 'Z') grp = "_";
                                 w.WriteAttributeString("id", grp.ToString().ToUpper().Substring(0, 1) + "_" + artistFolder);
