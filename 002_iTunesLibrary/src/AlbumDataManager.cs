@@ -97,6 +97,7 @@ namespace iTunesLibrary {
             Microsoft.Win32.Registry.LocalMachine.OpenSubKey(
                 @"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders");
             object myShared = Microsoft.Win32.Registry.GetValue(myShellFolders.Name, "CommonMusic", "");
+            myShellFolders.Close();
             
             // "c:\\Users\\Public\\Music\\" + rootName:
             string root = "";
