@@ -200,6 +200,21 @@ namespace iTunesUtilities.Tests
         }
 
         [Fact]
+        public void ReplacingAnAlbumByIndexMovesItsKeyLookup()
+        {
+            AlbumCollection ac = new AlbumCollection();
+            ac.Add(new Album("1", "A", "A", "A", "Old"));
+            Album replacement = new Album("2", "B", "B", "B", "New");
+
+            ac[0] = replacement;
+
+            Assert.Null(ac.FindByID("1"));
+            Assert.Same(replacement, ac.FindByID("2"));
+            ac.Add(new Album("1", "A", "A", "A", "Old again"));
+            Assert.Equal(2, ac.Count);
+        }
+
+        [Fact]
         public void FileNamesLoseCharactersThatWindowsRejects()
         {
             Assert.Equal("AC_DC_ Live_ _1_", AlbumDataManager.tofilename("AC/DC: Live? #1'"));
