@@ -3,7 +3,7 @@
 # last.fm stand-in (reached through http_proxy), and MONO_IOMAP for the code's backslash paths.
 # Arguments go on to the program: ./run.sh debug, ./run.sh /u=<product code>
 here="$(cd "$(dirname "$0")" && pwd)"
-exe="$here/003_iTunesUtilities/src/bin/Debug/net48/iTunesUtilities.exe"
+exe="$here/iTunesUtilities/bin/Debug/net48/iTunesUtilities.exe"
 [ -f "$exe" ] || dotnet build "$here/iTunesUtilities.slnx" -v q -nologo || exit 1
 
 export MONO_IOMAP=all
