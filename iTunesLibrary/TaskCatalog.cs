@@ -36,13 +36,13 @@ namespace iTunesLibrary
         string theme;
         #endregion
         
-        private TaskProgressHandler al;
+        private TaskProgressHandler taskProgress;
         public override event TaskProgressHandler TaskProgress
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { al += value; }
+            add { taskProgress += value; }
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { al -= value; }
+            remove { taskProgress -= value; }
         }
 
         public TaskCatalog(bool _background, bool _LookUpInfo, bool _LookUpLocal, bool _LookUpWeb, bool _IncludeAlbumInfo, bool _IncludeCovers, bool _AutoOpen,
@@ -59,8 +59,8 @@ namespace iTunesLibrary
         {
             if (IsBackground) lock (locker) abort = false; isFinished = false; int n = 0; int errors = 0; LogDebug.WriteLine("CATALOG");
             string last_artist = "x"; int period = LookUpInfo ? 30 : 999; StringBuilder sb = new StringBuilder(); sb.AppendLine("Log -- Build Catalog\n");
-            if (al != null)
-                al(this, new ProgressEventArgs(TaskProgressStatus.Building, "Collating Albums"));
+            if (taskProgress != null)
+                taskProgress(this, new ProgressEventArgs(TaskProgressStatus.Building, "Collating Albums"));
             AlbumDataManager.InitAlbumDataManager(); LogDebug.WriteLine("Initialised Data Manager");
             sb.AppendFormat(now() + "Collate albums\n");
 
@@ -69,28 +69,28 @@ namespace iTunesLibrary
             // Within the artist, group albums by album title; tracks with no album title are tracks that are not part of an album (i.e. the "Singles" group).
             // Albums have tracks, tracks have names.            
             AlbumCollection ac = new AlbumCollection(); int pct = 0; int lastpct = 0; int count = 0;
-            string baa = "Various Artists"; string bna = "Null Artist";
+            string variousArtists = "Various Artists"; string nullArtist = "Null Artist";
             string key_artist = ""; string key_album = ""; string key_artistsort = ""; string key_artistkey = "";
             foreach (Track t in MusicLibrary.AllTracks.Values)
             {
                 lock (locker) { if (abort) break; }
-                key_artist = ((t.Compilation) ? baa : (string.IsNullOrEmpty(t.AlbumArtist)) ? t.Artist : t.AlbumArtist);
-                if (string.IsNullOrEmpty(key_artist)) key_artist = bna;
-                key_artistsort = ((t.Compilation) ? baa : (string.IsNullOrEmpty(t.AlbumArtistSort)) ? t.ArtistSort : t.AlbumArtistSort);
-                if (string.IsNullOrEmpty(key_artistsort)) key_artistsort = bna;
+                key_artist = ((t.Compilation) ? variousArtists : (string.IsNullOrEmpty(t.AlbumArtist)) ? t.Artist : t.AlbumArtist);
+                if (string.IsNullOrEmpty(key_artist)) key_artist = nullArtist;
+                key_artistsort = ((t.Compilation) ? variousArtists : (string.IsNullOrEmpty(t.AlbumArtistSort)) ? t.ArtistSort : t.AlbumArtistSort);
+                if (string.IsNullOrEmpty(key_artistsort)) key_artistsort = nullArtist;
                 key_artistkey = MusicLibrary.MakeKey(key_artistsort);
                 key_album = t.AlbumKey;
                 count++;
-                Album aca = ac.FindByID(key_album);
-                if (aca == null)
+                Album album = ac.FindByID(key_album);
+                if (album == null)
                 {
                     LogDebug.WriteLine("* REGISTER ALBUM [{0}]{1}", key_artistkey, key_album);
-                    aca = new Album(key_album, key_artistkey, key_artistsort, key_artist, t.Album);
-                    ac.Add(aca);
+                    album = new Album(key_album, key_artistkey, key_artistsort, key_artist, t.Album);
+                    ac.Add(album);
                 }
-                aca.Tracks.Add(t);
+                album.Tracks.Add(t);
                 pct = (count * 100) / MusicLibrary.AllTracks.Count;
-                if (pct != lastpct) { if (al != null) al(this, new ProgressEventArgs(TaskProgressStatus.Building, pct, "Collating Albums")); lastpct = pct; }
+                if (pct != lastpct) { if (taskProgress != null) taskProgress(this, new ProgressEventArgs(TaskProgressStatus.Building, pct, "Collating Albums")); lastpct = pct; }
                 Thread.Sleep(0);
             }
             LogDebug.WriteLine("SORT ALBUM DATA");
@@ -100,14 +100,13 @@ namespace iTunesLibrary
 
             GenerateCatalog gen = new GenerateCatalog("iTLT", true, false, OptimiseForWeb);
 
-            DirectoryInfo dir = new DirectoryInfo(gen.CatalagFolder);
             LogDebug.WriteLine("Initiated catalog");
 
             // >> RETRIEVE INFORMATION FROM LAST.FM
             if (LookUpInfo && !abort)
             {
                 sb.AppendFormat(now() + "Metadata search (covers, biographies)\n");
-                if (al != null && !abort) al(this, new ProgressEventArgs(TaskProgressStatus.Executing, "Phase 1: Searching for Artist/Album metadata"));
+                if (taskProgress != null && !abort) taskProgress(this, new ProgressEventArgs(TaskProgressStatus.Executing, "Phase 1: Searching for Artist/Album metadata"));
                 count = 0; pct = 0; LogDebug.WriteLine("LOOP ALBUM DATA");
                 foreach (Album a in ac)
                 {
@@ -153,7 +152,7 @@ namespace iTunesLibrary
                     }
 
                     pct = (count * 100) / ac.Count;
-                    if (al != null) al(this, new ProgressEventArgs(TaskProgressStatus.Executing, pct, string.Format("Processed {0} of {1} albums", count, ac.Count)));
+                    if (taskProgress != null) taskProgress(this, new ProgressEventArgs(TaskProgressStatus.Executing, pct, string.Format("Processed {0} of {1} albums", count, ac.Count)));
                     lastpct = pct; last_artist = a.ArtistKey;
                     Thread.Sleep(0);
                 }
@@ -164,7 +163,7 @@ namespace iTunesLibrary
 
             // >> GENERATE XML
             sb.AppendLine(now() + "Generate XML"); LogDebug.WriteLine("Generate XML");
-            if (al != null && !abort) al(this, new ProgressEventArgs(TaskProgressStatus.Executing, (LookUpInfo ? "Phase 2: " : "") + "Building Catalog"));
+            if (taskProgress != null && !abort) taskProgress(this, new ProgressEventArgs(TaskProgressStatus.Executing, (LookUpInfo ? "Phase 2: " : "") + "Building Catalog"));
 
             count = 0; pct = 0; last_artist = "x";
             {
@@ -189,9 +188,9 @@ namespace iTunesLibrary
                                 w.WriteStartElement("Artist");
                                 string grp = MusicLibrary.RemoveAccents(a.ArtistKey);
                                 if (grp.ToUpper()[0] < 'A' || grp.ToUpper()[0] > 'Z') grp = "_";
-                                w.WriteAttributeString("id", grp.ToString().ToUpper().Substring(0, 1) + "_" + artistFolder);
+                                w.WriteAttributeString("id", grp.ToUpper().Substring(0, 1) + "_" + artistFolder);
                                 w.WriteAttributeString("sortname", a.ArtistSort);
-                                w.WriteAttributeString("group", grp.ToString().ToUpper().Substring(0, 1));
+                                w.WriteAttributeString("group", grp.ToUpper().Substring(0, 1));
                                 if (artistFolder == "_VA_")
                                 {
                                     w.WriteElementString("Name", "(various artists)");
@@ -202,16 +201,16 @@ namespace iTunesLibrary
                                     if (IncludeArtistInfo || IncludeArtistImage)
                                     {
                                         string artistbio = "", artistbiofull = "", imagepath = "", weburl = "";
-                                        ReferenceDB.ArtistRow ar = AlbumDataManager.GetArtistData(a.ArtistKey);
-                                        if (ar != null)
+                                        ReferenceDB.ArtistRow artistRow = AlbumDataManager.GetArtistData(a.ArtistKey);
+                                        if (artistRow != null)
                                         {
-                                            artistbio = ar.IsArtistSummaryNull() ? "" : ar.ArtistSummary;
-                                            artistbiofull = ar.IsArtistInfoNull() ? "" : ar.ArtistInfo;
-                                            imagepath = ar.IsWebPathNull() ? "" : ar.WebPath;
-                                            weburl = ar.IsLastFMPageNull() ? "" : ar.LastFMPage;
+                                            artistbio = artistRow.IsArtistSummaryNull() ? "" : artistRow.ArtistSummary;
+                                            artistbiofull = artistRow.IsArtistInfoNull() ? "" : artistRow.ArtistInfo;
+                                            imagepath = artistRow.IsWebPathNull() ? "" : artistRow.WebPath;
+                                            weburl = artistRow.IsLastFMPageNull() ? "" : artistRow.LastFMPage;
                                         }
 
-                                        if (AjaxSearches && (IncludeArtistInfo || IncludeArtistImage) && jsIndex && (ar == null || ar.IsLastFMLastCheckedNull()))
+                                        if (AjaxSearches && (IncludeArtistInfo || IncludeArtistImage) && jsIndex && (artistRow == null || artistRow.IsLastFMLastCheckedNull()))
                                             w.WriteElementString("AjaxSearch", "1");
 
                                         if (IncludeArtistInfo)
@@ -252,17 +251,17 @@ namespace iTunesLibrary
                                     {
                                         string albumsum = "", albuminfo = "", imgpath = "";
                                         string weburl = "";
-                                        ReferenceDB.AlbumRow ala = AlbumDataManager.GetAlbumData(a.AlbumKey);
-                                        if (ala != null)
+                                        ReferenceDB.AlbumRow albumRow = AlbumDataManager.GetAlbumData(a.AlbumKey);
+                                        if (albumRow != null)
                                         {
-                                            albumsum = ala.IsAlbumSummaryNull() ? "" : ala.AlbumSummary;
-                                            albuminfo = ala.IsAlbumInfoNull() ? "" : ala.AlbumInfo;
-                                            imgpath = ala.IsImagePathNull() ? "" : ala.ImagePath;
-                                            weburl = ala.IsLastFMPageNull() ? "" : ala.LastFMPage;
-                                            if (imgpath == "" && !ala.IsWebPathNull() && ala.WebPath != "")
-                                                imgpath = ala.WebPath;
+                                            albumsum = albumRow.IsAlbumSummaryNull() ? "" : albumRow.AlbumSummary;
+                                            albuminfo = albumRow.IsAlbumInfoNull() ? "" : albumRow.AlbumInfo;
+                                            imgpath = albumRow.IsImagePathNull() ? "" : albumRow.ImagePath;
+                                            weburl = albumRow.IsLastFMPageNull() ? "" : albumRow.LastFMPage;
+                                            if (imgpath == "" && !albumRow.IsWebPathNull() && albumRow.WebPath != "")
+                                                imgpath = albumRow.WebPath;
                                         }
-                                        if (AjaxSearches && (IncludeAlbumInfo || IncludeCovers) && jsIndex && (ala == null || ala.IsLastFMLastCheckedNull() || ala.IsCoverSearchedNull() || !ala.CoverSearched))
+                                        if (AjaxSearches && (IncludeAlbumInfo || IncludeCovers) && jsIndex && (albumRow == null || albumRow.IsLastFMLastCheckedNull() || albumRow.IsCoverSearchedNull() || !albumRow.CoverSearched))
                                             w.WriteElementString("AjaxSearch", "1");
 
                                         if (IncludeCovers && imgpath != "")
@@ -324,7 +323,7 @@ namespace iTunesLibrary
                             errors++;
                         }
                         pct = (count * 100) / ac.Count;
-                        if (al != null) al(this, new ProgressEventArgs(TaskProgressStatus.Executing, pct, string.Format("Processed {0} of {1} albums", count, ac.Count)));
+                        if (taskProgress != null) taskProgress(this, new ProgressEventArgs(TaskProgressStatus.Executing, pct, string.Format("Processed {0} of {1} albums", count, ac.Count)));
                         lastpct = pct; last_artist = a.ArtistKey;
                         n++; Thread.Sleep(0);
                     }
@@ -338,7 +337,7 @@ namespace iTunesLibrary
                     if (!abort)
                     {
                         sb.AppendLine(now() + "Transform XML to HTML");
-                        if (al != null) al(this, new ProgressEventArgs(TaskProgressStatus.Executing, 99, OptimiseForWeb ? "Generating/Optimising HMTL..." : "Generating HTML"));
+                        if (taskProgress != null) taskProgress(this, new ProgressEventArgs(TaskProgressStatus.Executing, 99, OptimiseForWeb ? "Generating/Optimising HMTL..." : "Generating HTML"));
                         LogDebug.WriteLine("Generate HTML");
                         gen.ProcessXml(false, jsIndex, IncludeArtistImage, IncludeAlbumInfo, IncludeCovers, IncludeTracks, IncludeRatings, OneTrackPerLine, ShorterInfo, title, theme, true);
                     }
@@ -355,25 +354,25 @@ namespace iTunesLibrary
                     {
                         string abortMessage = "Aborted.";
                         sb.AppendLine("\n" + now() + abortMessage);
-                        result = new ProgressEventArgs(TaskProgressStatus.Aborted, pct, abortMessage, false, sb.ToString()); if (al != null) al(this, result);
+                        result = new ProgressEventArgs(TaskProgressStatus.Aborted, pct, abortMessage, false, sb.ToString()); if (taskProgress != null) taskProgress(this, result);
                     }
                     else if (errors > 0)
                     {
                         string message = string.Format("Processed {0} albums, {1} errors", n, errors);
                         sb.AppendLine("\n" + now() + message);
-                        result = new ProgressEventArgs(TaskProgressStatus.Complete, 100, message, false, sb.ToString()); if (al != null) al(this, result);
+                        result = new ProgressEventArgs(TaskProgressStatus.Complete, 100, message, false, sb.ToString()); if (taskProgress != null) taskProgress(this, result);
                     }
                     else if (n == 0)
                     {
-                        string message = string.Format("No albums processed.", n);
+                        string message = "No albums processed.";
                         sb.AppendLine("\n" + now() + message);
-                        result = new ProgressEventArgs(TaskProgressStatus.Complete, 100, message, false, sb.ToString()); if (al != null) al(this, result);
+                        result = new ProgressEventArgs(TaskProgressStatus.Complete, 100, message, false, sb.ToString()); if (taskProgress != null) taskProgress(this, result);
                     }
                     else
                     {
                         string message = string.Format("Processed {0} albums.", n);
                         sb.AppendLine("\n" + now() + message);
-                        result = new ProgressEventArgs(TaskProgressStatus.Complete, 100, message, false, sb.ToString()); if (al != null) al(this, result);
+                        result = new ProgressEventArgs(TaskProgressStatus.Complete, 100, message, false, sb.ToString()); if (taskProgress != null) taskProgress(this, result);
                     }
                     LogDebug.WriteLine("Catalog Done"); isFinished = true;
                     return result;
@@ -403,7 +402,7 @@ namespace iTunesLibrary
             StringBuilder sb = new StringBuilder();
 
             foreach (char c in text) {
-                if ((int)c > 127) {
+                if (c > 127) {
                     // non-ASCII characters become numeric character references
                     sb.Append(string.Format("&#{0};", (int)c));
                 } else {
