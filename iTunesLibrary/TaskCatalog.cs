@@ -344,9 +344,9 @@ namespace iTunesLibrary
 
                     if (AutoOpen && !abort)
                     {
-                        sb.AppendLine(now() + "Open " + Path.Combine(gen.CatalagFolder, "catalog.html"));
-                        System.Diagnostics.Process.Start(Path.Combine(gen.CatalagFolder, "catalog.html"));
-                        System.Diagnostics.Process.Start(gen.CatalagFolder);
+                        sb.AppendLine(now() + "Open " + Path.Combine(gen.CatalogFolder, "catalog.html"));
+                        System.Diagnostics.Process.Start(Path.Combine(gen.CatalogFolder, "catalog.html"));
+                        System.Diagnostics.Process.Start(gen.CatalogFolder);
                     }
 
                     ProgressEventArgs result;

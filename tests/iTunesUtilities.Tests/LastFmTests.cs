@@ -80,7 +80,7 @@ namespace iTunesUtilities.Tests
             GenerateCatalog copying = new GenerateCatalog("iTLT", false, true, false);
             string copied = copying.imgUrl(web);
             Assert.Equal(Path.Combine("covers", "artist_" + web.Substring(web.LastIndexOf('/') + 1)), copied);
-            Assert.True(File.Exists(Path.Combine(copying.CatalagFolder, copied)));
+            Assert.True(File.Exists(Path.Combine(copying.CatalogFolder, copied)));
 
             GenerateCatalog linking = new GenerateCatalog("iTLT", true, false, false);
             Assert.Equal(web, linking.imgUrl(web));
