@@ -23,10 +23,10 @@ namespace iTunesLibrary {
             /// are always ascending; ReverseOrder affects only artist order.
             /// </summary>
             public int Compare(object x, object y) {
-                Album band1 = (Album)x;
-                Album band2 = (Album)y;
-                string key1 = band1.ArtistKey;
-                string key2 = band2.ArtistKey;
+                Album album1 = (Album)x;
+                Album album2 = (Album)y;
+                string key1 = album1.ArtistKey;
+                string key2 = album2.ArtistKey;
                 if (String.IsNullOrEmpty(key1)) {
                     return String.IsNullOrEmpty(key2) ? 0 : 1;
                 }
@@ -34,13 +34,13 @@ namespace iTunesLibrary {
                     return -1;
                 }
                 if (key1 == key2) {
-                    if (band1.AlbumTitle == "") {
-                        return band2.AlbumTitle == "" ? 0 : 1;
+                    if (album1.AlbumTitle == "") {
+                        return album2.AlbumTitle == "" ? 0 : 1;
                     }
-                    if (band2.AlbumTitle == "") {
+                    if (album2.AlbumTitle == "") {
                         return -1;
                     }
-                    return band1.AlbumTitle.CompareTo(band2.AlbumTitle); 
+                    return album1.AlbumTitle.CompareTo(album2.AlbumTitle); 
                 }
                 return key1.CompareTo(key2) * (ReverseOrder ? -1 : 1);
             }
@@ -100,7 +100,7 @@ namespace iTunesLibrary {
         /// </summary>
         public new IEnumerator<Album> GetEnumerator() {
             foreach (Album a in List) {
-                yield return (Album)a;
+                yield return a;
             }
         }
 

@@ -144,10 +144,9 @@ namespace iTunesLibrary {
         /// NULs. For example, "AC/DC: Live?" becomes "AC_DC_ Live_".
         /// </summary>
         public static string tofilename(string fromFile) {
-            string toFile = fromFile.Replace('\\', '_').Replace('/', '_').Replace(':', '_').Replace('*', '_').Replace('?', '_')
+            return fromFile.Replace('\\', '_').Replace('/', '_').Replace(':', '_').Replace('*', '_').Replace('?', '_')
                 .Replace('"', '_').Replace('<', '_').Replace('>', '_').Replace('|', '_').Replace('\'', '_').Replace('#', '_')
                 .Replace("\0", "");
-            return toFile;
         }
         static ExistsClass ec = new ExistsClass();
 
@@ -265,18 +264,18 @@ namespace iTunesLibrary {
                             if (im == null && webPath == "") {
                                 if (getCover) {
                                     try {
-                                        string summary = "", info = "", prof = "", url = "";
+                                        string summary = "", info = "", imageUrl = "", page = "";
                                         // With no album title, the artist's image URL stands in
                                         // for the cover.
                                         if (a.AlbumTitle == "") {
-                                            GetLastFMArtistData(a.Artist, out summary, out info, out prof, out url);
+                                            GetLastFMArtistData(a.Artist, out summary, out info, out imageUrl, out page);
                                         } else {
-                                            GetLastFMAlbumData(a.Artist, a.AlbumTitle, out summary, out info, out prof, out url);
+                                            GetLastFMAlbumData(a.Artist, a.AlbumTitle, out summary, out info, out imageUrl, out page);
                                         }
                                         // Only the image URL is used here; the summary and page
                                         // text from this call are discarded.
-                                        if (!String.IsNullOrEmpty(prof)) {
-                                            webPath = prof;
+                                        if (!String.IsNullOrEmpty(imageUrl)) {
+                                            webPath = imageUrl;
                                             found = true;
                                             LogDebug.WriteLine(". FOUND in last.FM: {0}", webPath);
                                         }
@@ -372,13 +371,13 @@ namespace iTunesLibrary {
         }
 
         /// <summary>
-        /// Writes the cover to the album's NewCoverFileName and returns that path, or "" when ii is
+        /// Writes the cover to the album's NewCoverFileName and returns that path, or "" when image is
         /// null or every write fails.
         /// </summary>
-        public static string CacheImage(Album a, Image ii, string copyFromLocalImage) {
+        public static string CacheImage(Album a, Image image, string copyFromLocalImage) {
             try {
                 string path = a.NewCoverFileName();
-                if (ii == null) return "";
+                if (image == null) return "";
 
                 try {
                     if (File.Exists(path)) {
@@ -389,7 +388,7 @@ namespace iTunesLibrary {
                     if (!String.IsNullOrEmpty(copyFromLocalImage) && copyFromLocalImage.EndsWith(".jpg")) {
                         File.Copy(copyFromLocalImage, path, true);
                     } else {
-                        ii.Save(path, System.Drawing.Imaging.ImageFormat.Jpeg);
+                        image.Save(path, System.Drawing.Imaging.ImageFormat.Jpeg);
                     }
                     return path;
                 } catch (Exception) {
@@ -397,7 +396,7 @@ namespace iTunesLibrary {
                     // (this seems to happen under heavy threading usage of gdi+)
                     // save using stream instead
                     using (FileStream fs = new FileStream(path, FileMode.OpenOrCreate)) {
-                        ii.Save(fs, System.Drawing.Imaging.ImageFormat.Jpeg);
+                        image.Save(fs, System.Drawing.Imaging.ImageFormat.Jpeg);
                         fs.Close();
                     }
                     return path;

@@ -537,53 +537,53 @@ namespace iTunesLibrary
             while (nodeIterator.MoveNext())
             {
                 
-                string key = nodeIterator.Current.Name;
-                if (key.Equals("key"))
+                string element = nodeIterator.Current.Name;
+                if (element.Equals("key"))
                 {
                     // parse the key tag
-                    string ky = nodeIterator.Current.Value;
-                    if (ky.Equals("Name"))
+                    string key = nodeIterator.Current.Value;
+                    if (key.Equals("Name"))
                     {
                         if (nodeIterator.MoveNext())
                         {
                             playlistName = nodeIterator.Current.Value;
                         }
                     }
-                    else if (ky.Equals("Playlist ID"))
+                    else if (key.Equals("Playlist ID"))
                     {
                         if (nodeIterator.MoveNext())
                         {
                             playlistID = Int32.Parse(nodeIterator.Current.Value);
                         }
                     }
-                    else if (ky.Equals("Distinguished Kind"))
+                    else if (key.Equals("Distinguished Kind"))
                     {
                         if (nodeIterator.MoveNext())
                         {
                             distinguishedKind = Int32.Parse(nodeIterator.Current.Value);
                         }
                     }
-                    else if (ky.Equals("Playlist Persistent ID"))
+                    else if (key.Equals("Playlist Persistent ID"))
                     {
                         if (nodeIterator.MoveNext())
                         {
                             playlistPersistentID = nodeIterator.Current.Value;
                         }
                     }
-                    else if (ky.Equals("Parent Persistent ID"))
+                    else if (key.Equals("Parent Persistent ID"))
                     {
                         if (nodeIterator.MoveNext())
                         {
                             playlistParent = nodeIterator.Current.Value;
                         }
                     }
-                    else if (ky.Equals("Folder"))
+                    else if (key.Equals("Folder"))
                     {
                         if (nodeIterator.MoveNext())
                         {
                             isPlaylistFolder = Boolean.Parse(nodeIterator.Current.Name);
                         }
-                    } else if (ky.StartsWith("Smart "))
+                    } else if (key.StartsWith("Smart "))
                     {
                         // smart playlist;
                         smartPlaylist = true;
@@ -666,7 +666,7 @@ namespace iTunesLibrary
         /// </summary>
         public static string PathHashCode ( string path)
         {
-            return path.ToLower().ToString();
+            return path.ToLower();
         }
 
         /// <summary>

@@ -79,10 +79,10 @@ namespace iTunesLibrary
                 // string, not by Tracks order.
                 System.Collections.SortedList list = new SortedList();
 
-                int X = 0;
+                int position = 0;
                 foreach (Track t in Tracks)
                 {
-                    X++;
+                    position++;
                     try
                     {
                         int tn = t.TrackNumber;
@@ -93,23 +93,23 @@ namespace iTunesLibrary
                             dn = 999;
 
                         // Key orders by disc then track with unnumbered ones (0 mapped to 999)
-                        // last; X is appended so two tracks with equal disc, number and name still
+                        // last; position is appended so two tracks with equal disc, number and name still
                         // get distinct keys. Example: disc 1 track 7 "Intro" fourth in Tracks
                         // gives "001007Intro4".
-                        list.Add(string.Format("{0:d3}{1:d3}{2}{3}", dn, tn, t.Name, X), t);
+                        list.Add(string.Format("{0:d3}{1:d3}{2}{3}", dn, tn, t.Name, position), t);
                     }
                     catch (Exception)
                     {
                         // Fallback key sorts after digit-led keys because 'z' follows digits in
-                        // ordinal and culture order; X keeps it unique.
-                        list.Add(string.Format("z_{0}", X), t);
+                        // ordinal and culture order; position keeps it unique.
+                        list.Add(string.Format("z_{0}", position), t);
                     }
                 }
 
 
-                // X counts every track, so the array always matches list size; a duplicate key
+                // position counts every track, so the array always matches list size; a duplicate key
                 // would throw out of Add and abort the getter, not shrink the array.
-                Track[] tarray = new Track[X];
+                Track[] tarray = new Track[position];
                 list.Values.CopyTo(tarray, 0);
 
                 return tarray;
@@ -571,7 +571,7 @@ namespace iTunesLibrary
 
                     prevpercent = percent;
                 }
-                Thread.Sleep(000);
+                Thread.Sleep(0);
                 #endregion
             }
 
@@ -646,10 +646,10 @@ namespace iTunesLibrary
 
                     // AllTracks is keyed by a hash of the location, so removal uses the same path
                     // hash.
-                    string hexkey = MusicLibrary.PathHashCode(t.Location);
+                    string pathKey = MusicLibrary.PathHashCode(t.Location);
 
-                    if (MusicLibrary.AllTracks.ContainsKey(hexkey))
-                        MusicLibrary.AllTracks.Remove(hexkey);
+                    if (MusicLibrary.AllTracks.ContainsKey(pathKey))
+                        MusicLibrary.AllTracks.Remove(pathKey);
 
                     if (didMigrateDynamicData)
                         log.AppendFormat("MOVED: {0}\n", t.Location);
@@ -675,7 +675,7 @@ namespace iTunesLibrary
 
                     prevpercent = percent;
                 }
-                Thread.Sleep(000);
+                Thread.Sleep(0);
                 #endregion
             }
 
