@@ -704,7 +704,7 @@ namespace iTunesLibrary
             }
             else if (deletecount == 0)
             {
-                txt = string.Format("No dead links detected.", deletecount);
+                txt = "No dead links detected.";
                 log.AppendLine("\n" + txt);
 
                 retVal = new ProgressEventArgs(TaskProgressStatus.Complete, 100, txt, false, log.ToString());
